@@ -1,4 +1,3 @@
-using Prism.Regions;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

@@ -39,7 +39,6 @@ using System.Windows.Shapes;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Docking;
-using Telerik.Windows.Controls.TreeView;
 using Telerik.Windows.DragDrop;
 
 namespace Spotlight.Wpf
@@ -279,8 +278,6 @@ namespace Spotlight.Wpf
 
         private void LanguageChangedEventHandler(object sender, PropertyChangedEventArgs args)
         {
-            TimeFormat timeFormat = uiContext.Site.Mode;
-
             object child = Workspace.FindChildByType<RadDropDownButton>();
             if (child != null)
             {
@@ -631,6 +628,67 @@ namespace Spotlight.Wpf
                     uiContext.PanelMgr.ShowDialog(nagScreenDialog);
                     nagScreenShown = true;
                 }));
+            }
+        }
+
+        /// <summary>
+        /// A panel of a delegated type goes to its manager. Other panels are placed by type: the
+        /// login panel in its page holder, shown at once; navigation and dashboard panels in panes of
+        /// their groups, without selecting them; the main menu toolbar beside the logo and other
+        /// toolbars in the toolbar area. A panel that manages panels itself takes the later panels of
+        /// its type.
+        /// </summary>
+        public void Add(IMasterPanel panel)
+        {
+            if (delegatedPanelManagers.ContainsKey(panel.PanelType))
+            {
+                IPanelManager panelManager = delegatedPanelManagers[panel.PanelType];
+                LogFile.Debug("Delegating add panel={0} to={1}", panel, panelManager);
+                panelManager.Add(panel);
+                return;
+            }
+
+            panels.Add(panel);
+            switch (panel.PanelType)
+            {
+                case MasterPanelType.Login:
+                    panel.RequestShow += Login_RequestShow;
+                    panel.RequestHide += Login_RequestHide;
+                    ctlLoginPageHolder.Children.Add((UIElement)panel);
+                    Login_RequestShow(panel, null);
+                    break;
+                case MasterPanelType.Navigation:
+                    ApplicationRadPane navigationPane = CreateRadPane(panel, true);
+                    navigationPanes.Add(navigationPane);
+                    panel.RequestShow += Navigation_RequestShow;
+                    ctlNavigationGroup.PreviewSelectionChanged += PreventAutoselect;
+                    ctlNavigationGroup.Items.Add(navigationPane);
+                    ctlNavigationGroup.PreviewSelectionChanged -= PreventAutoselect;
+                    SaveLocalUserLanguagePreference();
+                    break;
+                case MasterPanelType.Dashboard:
+                    panel.RequestShow += Dashboard_RequestShow;
+                    ctlDashboardGroup.PreviewSelectionChanged += PreventAutoselect;
+                    ctlDashboardGroup.Items.Add(CreateRadPane(panel, true, true));
+                    ctlDashboardGroup.PreviewSelectionChanged -= PreventAutoselect;
+                    break;
+                case MasterPanelType.Toolbar:
+                    (panel is MainMenuToolbar ? stkMainBtn.Children : ctlToolbarArea.Children).Add((UIElement)panel);
+                    break;
+            }
+
+            var delegatedManager = panel as IPanelManager;
+            if (delegatedManager != null)
+            {
+                delegatedPanelManagers[panel.PanelType] = delegatedManager;
+                delegatedManager.PanelAdded += DelegatedPanel_PanelAdded;
+                delegatedManager.PanelRemoved += DelegatedPanel_PanelRemoved;
+                delegatedManager.PanelsRemoved += DelegatedPanel_PanelsRemoved;
+            }
+
+            if (PanelAdded != null)
+            {
+                PanelAdded(this, panel);
             }
         }
 

@@ -20,7 +20,6 @@ using ZensaLix.Command.UI.Assets.Icons;
 using ZensaLix.Command.UI.Localization;
 using ZensaLix.Command;
 using ZensaLix.Command.Async;
-using ZensaLix.Command.Common.UI;
 using ZensaLix.Command.Data;
 using ZensaLix.Command.Data.Host;
 using ZensaLix.Command.Data.LocalHost.Plugin;
@@ -32,8 +31,7 @@ using ZensaLix.Command.UI.Controls;
 using ZensaLix.Command.UI.Panels;
 using ZensaLix.Command.UI.Toolbars;
 using ZensaLix.Command.UI.Util;
-using ZensaLix.Command.UI.ViewModel.Events;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Win32;
 
 namespace Spotlight.Wpf
@@ -250,7 +248,7 @@ namespace Spotlight.Wpf
             };
 
             UIContext.InitSite();
-            container.ComposePart(UIContext);
+            container.ComposeParts(UIContext);
         }
 
         private void InitSite(HostManager.HostConnectionScheme scheme, 
