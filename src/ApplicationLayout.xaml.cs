@@ -634,9 +634,8 @@ namespace Spotlight.Wpf
         /// <summary>
         /// A panel of a delegated type goes to its manager. Other panels are placed by type: the
         /// login panel in its page holder, shown at once; navigation and dashboard panels in panes of
-        /// their groups, without selecting them; the main menu toolbar beside the logo and other
-        /// toolbars in the toolbar area. A panel that manages panels itself takes the later panels of
-        /// its type.
+        /// their groups, without selecting them; toolbars in the toolbar area, which logout empties. A
+        /// panel that manages panels itself takes the later panels of its type.
         /// </summary>
         public void Add(IMasterPanel panel)
         {
@@ -673,7 +672,7 @@ namespace Spotlight.Wpf
                     ctlDashboardGroup.PreviewSelectionChanged -= PreventAutoselect;
                     break;
                 case MasterPanelType.Toolbar:
-                    (panel is MainMenuToolbar ? stkMainBtn.Children : ctlToolbarArea.Children).Add((UIElement)panel);
+                    ctlToolbarArea.Children.Add((UIElement)panel);
                     break;
             }
 
