@@ -74,8 +74,7 @@ namespace ZensaLix.Command.App.Services
 {
     public enum ServiceCreation
     {
-        Immediate,
-        Deferred
+        Immediate
     }
 }
 

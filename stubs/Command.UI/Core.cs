@@ -89,7 +89,6 @@ namespace ZensaLix.Command.Common.Util
     {
         public enum Protocol
         {
-            Http,
             Https
         }
 
@@ -223,7 +222,6 @@ namespace ZensaLix.Command.Data.Host
 
         public enum HostConnectionScheme
         {
-            Http,
             Https
         }
 
@@ -422,9 +420,9 @@ namespace ZensaLix.Command.Data.Topology
 
     public class AgentRootDevice : RootDevice
     {
-        public bool IncludeGPSStream { get; private set; }
-
-        public void SetIncludeGPSStream(bool include) => IncludeGPSStream = include;
+        public void SetIncludeGPSStream(bool include)
+        {
+        }
     }
 
     public class SystemTreeFolder : TopologyEntity

@@ -8,16 +8,13 @@ namespace ZensaLix.Command.UI.Localization
     {
         private static event PropertyChangedEventHandler LanguageChanged;
 
-        public static string Language { get; private set; }
-
         public static void Initialize()
         {
         }
 
         public static void ReloadLanguage(string language)
         {
-            Language = language;
-            LanguageChanged?.Invoke(null, new PropertyChangedEventArgs(nameof(Language)));
+            LanguageChanged?.Invoke(null, new PropertyChangedEventArgs("Language"));
         }
 
         public static string GetString(string text) => text;

@@ -54,10 +54,7 @@ namespace ZensaLix.Command.UI
     {
         public PanelRestoredEventArgs(string serializationTag)
         {
-            SerializationTag = serializationTag;
         }
-
-        public string SerializationTag { get; }
 
         public bool Managed { get; set; }
     }
@@ -683,17 +680,11 @@ namespace ZensaLix.Command.UI.ClientData.ClientObjects
     }
 
     /// <summary>
-    /// A setting that is not set reads as null.
+    /// No custom setting is set, so each reads as null.
     /// </summary>
     public class CustomSettings
     {
-        private readonly Dictionary<string, string> values = new Dictionary<string, string>();
-
-        public string this[string name]
-        {
-            get => values.TryGetValue(name, out string value) ? value : null;
-            set => values[name] = value;
-        }
+        public string this[string name] => null;
     }
 
     public class NatTraversalSettings

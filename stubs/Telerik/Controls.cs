@@ -59,7 +59,7 @@ namespace Telerik.Windows.Controls
         public DockState InitialPosition { get; set; }
     }
 
-    public class RadPaneGroup : ItemsControl
+    public class RadPaneGroup : ItemsControl, ISplitItem
     {
         public IEnumerable<RadPane> UnpinnedPanes => Items.OfType<RadPane>().Where(p => !p.IsPinned).ToList();
 
@@ -84,8 +84,6 @@ namespace Telerik.Windows.Controls
 
         public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register("IsSelected", typeof(bool), typeof(RadPane),
             new PropertyMetadata(false, (d, e) => ((RadPane)d).OnIsSelectedChanged((bool)e.OldValue, (bool)e.NewValue)));
-
-        public object Title { get => GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
 
         public bool IsSelected { get => (bool)GetValue(IsSelectedProperty); set => SetValue(IsSelectedProperty, value); }
 
@@ -131,8 +129,10 @@ namespace Telerik.Windows.Controls
     public class LayoutSerializationCustomLoadingEventArgs : EventArgs
     {
         public string CustomElementTypeName { get; set; }
-        public DependencyObject AffectedElement { get; private set; }
-        public void SetAffectedElement(DependencyObject element) => AffectedElement = element;
+
+        public void SetAffectedElement(DependencyObject element)
+        {
+        }
     }
 
     public static class ParentOfTypeExtensions
@@ -179,11 +179,7 @@ namespace Telerik.Windows.Controls.Docking
     public enum DockState
     {
         DockedLeft,
-        DockedRight,
-        DockedTop,
-        DockedBottom,
-        FloatingDockable,
-        FloatingOnly
+        DockedBottom
     }
 
     public enum DockPosition
@@ -253,8 +249,6 @@ namespace Telerik.Windows.DragDrop
     {
         public static readonly DependencyProperty AllowDropProperty =
             DependencyProperty.RegisterAttached("AllowDrop", typeof(bool), typeof(DragDropManager));
-
-        public static bool GetAllowDrop(DependencyObject element) => (bool)element.GetValue(AllowDropProperty);
 
         public static void SetAllowDrop(DependencyObject element, bool value) => element.SetValue(AllowDropProperty, value);
 
