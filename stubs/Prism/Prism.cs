@@ -121,7 +121,7 @@ namespace Prism.Mef
         }
     }
 
-    public class MefServiceLocatorAdapter : ServiceLocatorImplBase
+    internal class MefServiceLocatorAdapter : ServiceLocatorImplBase
     {
         private readonly CompositionContainer container;
 

@@ -95,7 +95,7 @@ namespace Telerik.Windows.Controls
         public bool IsPinned { get; set; } = true;
         public bool IsFloating => false;
 
-        public RadPaneGroup PaneGroup => ItemsControl.ItemsControlFromItemContainer(this) as RadPaneGroup ?? Parent as RadPaneGroup;
+        public RadPaneGroup PaneGroup => Parent as RadPaneGroup;
 
         protected virtual void OnIsSelectedChanged(bool oldValue, bool newValue)
         {
