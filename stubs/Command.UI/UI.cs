@@ -4,7 +4,6 @@
 // their prompts as if the user had confirmed, later on the dispatcher, as a prompt would.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net;
