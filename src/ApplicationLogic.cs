@@ -976,16 +976,9 @@ namespace Spotlight.Wpf
 
         private bool ValidateServerCertficate(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
-            SslPolicyErrors policyIssues = sslPolicyErrors & ~SslPolicyErrors.RemoteCertificateNameMismatch;
-
-            if (policyIssues == SslPolicyErrors.None)
-            {
-                return true;
-            }
-
-            // Self-signed certificates are required for Spotlight, so an untrusted root alone is accepted.
-            return policyIssues == SslPolicyErrors.RemoteCertificateChainErrors &&
-                (chain != null && chain.ChainStatus.Length == 1 && chain.ChainStatus[0].Status == X509ChainStatusFlags.UntrustedRoot); 
+            // Only a certificate that this machine trusts and that names the server is accepted,
+            // so a self-signed server certificate has to be installed as trusted.
+            return sslPolicyErrors == SslPolicyErrors.None;
         }
     }
 }
