@@ -45,12 +45,12 @@ namespace Spotlight.Wpf
 
         protected override void InitializeModules()
         {
-            // Modules are initialized before the batch is captured, so the batch includes parts
-            // they added.
-            base.InitializeModules();
-
+            // The batch is exported before modules are initialized, so a module can import it
+            // during its own initialization.
             // Register available modules into container
             this.CreateDefaultCompositionBatch();
+
+            base.InitializeModules();
         }
 
         // HACK: Prism doesn't have support for handling the registration of mef exports, so we use reflection to bypass this limitation
