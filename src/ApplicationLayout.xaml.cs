@@ -844,15 +844,19 @@ namespace Spotlight.Wpf
 
         /// <summary>
         /// One-shot handler: it unsubscribes first, so a later Changed event from the workspace
-        /// cannot start a second restore. Panels are closed and the spinner is raised before the
-        /// restore is queued on the dispatcher. The acknowledgement then lowers the spinner again.
+        /// cannot start a second restore. Only when the prompt is confirmed are panels closed and
+        /// the spinner raised before the restore is queued on the dispatcher. The acknowledgement
+        /// then lowers the spinner again.
         /// </summary>
         private void RestoreApplicationLayout_Changed(object sender, bool flag)
         {
             Workspace.Changed -= RestoreApplicationLayout_Changed;
-            Workspace.CloseAllPanels();
-            RefreshLayoutBusySpinner(true);
-            Dispatcher.BeginInvoke(new Action(() => RestoreLayoutAck(uiContext.ClientData.WpfClientAppLayout)));
+            if (flag)
+            {
+                Workspace.CloseAllPanels();
+                RefreshLayoutBusySpinner(true);
+                Dispatcher.BeginInvoke(new Action(() => RestoreLayoutAck(uiContext.ClientData.WpfClientAppLayout)));
+            }
             // Only the first restore after login passes true to RestoreLayoutPrompt.
             // ResetInitialization sets it back to true on logout.
             if (firstOpen)
