@@ -992,18 +992,23 @@ namespace Spotlight.Wpf
             }
             finally
             {
-                // Balances the increment made in RestoreApplicationLayout_Changed. Skipping it
-                // leaves the spinner up until the 60 s timeout.
-                RefreshLayoutBusySpinner(false);
                 ctlDashboardGroup?.ListenSelectionChangedEvent(true);
-                // Panes that apps claimed through PanelRestored were only placeholders during
-                // loading. They are detached here and the map is emptied for the next restore.
-                foreach (RadPane restoredPane in appRestoredPanels.Values)
+                // Queued behind the deferred workspace load at the same priority, so it runs once
+                // that load has registered its placeholders.
+                Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    restoredPane.RemoveFromParent();
-                }
+                    // Balances the increment made in RestoreApplicationLayout_Changed. Skipping it
+                    // leaves the spinner up until the 60 s timeout.
+                    RefreshLayoutBusySpinner(false);
+                    // Panes that apps claimed through PanelRestored were only placeholders during
+                    // loading. They are detached here and the map is emptied for the next restore.
+                    foreach (RadPane restoredPane in appRestoredPanels.Values)
+                    {
+                        restoredPane.RemoveFromParent();
+                    }
 
-                appRestoredPanels.Clear();
+                    appRestoredPanels.Clear();
+                }), System.Windows.Threading.DispatcherPriority.Background);
             }
         }
 
