@@ -43,9 +43,8 @@ namespace Spotlight.Wpf
                 using (StreamReader reader = new StreamReader(paramsFile))
                 {
                     // Splits the first line on spaces that lie outside double quotes. For example,
-                    // `/a "b c"` gives `/a` and `"b c"`. An empty file makes ReadLine return null,
-                    // which throws.
-                    string[] results = System.Text.RegularExpressions.Regex.Split(reader.ReadLine(), "(?<=^[^\"]*(?:\"[^\"]*\"[^\"]*)*) (?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
+                    // `/a "b c"` gives `/a` and `"b c"`. An empty file is read as an empty line.
+                    string[] results = System.Text.RegularExpressions.Regex.Split(reader.ReadLine() ?? string.Empty, "(?<=^[^\"]*(?:\"[^\"]*\"[^\"]*)*) (?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
                     userParameters.AddRange(results);
                     reader.Close();
                 }
