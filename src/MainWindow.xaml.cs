@@ -461,7 +461,7 @@ namespace Spotlight.Wpf
                 ApplicationStartup.NavigatePostLogin = false;
                 HostManager host = uiContext.Site?.Host;
                 // Navigates only when the logged-in server matches the requested serverip.
-                if (commandLineArguments["serverip"] == host.EndPoint.Host)
+                if (host != null && GetCommandLineArgument("serverip") == host.EndPoint.Host)
                 {
                     string appId = GetCommandLineArgument("appid");
                     if (appId != null)
