@@ -38,7 +38,8 @@ namespace Spotlight.Wpf
                 if (args.Length > 0)
                 {
                     commandLineArguments.Clear();
-                    string data = args[0];
+                    // A quoted URL loses its opening quote, so the prefix below is found.
+                    string data = args[0].TrimStart('"');
                     string protocolFormat = data.StartsWith("commandclient://") ? data.Remove(0, "commandclient://".Length) : data;
                     string parameters = data.EndsWith("/") ? protocolFormat.Remove(protocolFormat.Length - 1, 1) : data.EndsWith("/\"") ? protocolFormat.Remove(protocolFormat.Length - 2, 2) : protocolFormat;
 

@@ -133,7 +133,8 @@ namespace Spotlight.Wpf
             {
                 commandLineArguments.Clear();
 
-                // Only the lowercase prefix is removed.
+                // A quoted URL loses its opening quote first. Only the lowercase prefix is removed.
+                args = args.TrimStart('"');
                 string argsWithoutProtocol = args.StartsWith("commandclient://") ? args.Remove(0, "commandclient://".Length) : args;
                 // Strips a trailing "/" or "/\"", the second being a quoted URL.
                 string argsStartingAfterTrailingSlash = argsWithoutProtocol.EndsWith("/") ? argsWithoutProtocol.Remove(argsWithoutProtocol.Length - 1, 1) :
