@@ -1265,6 +1265,7 @@ namespace Spotlight.Wpf
             }
 
             uiContext.Site.Host.DatabaseSizeWarning -= Host_DatabaseSizeWarning;
+            uiContext.Site.Host.TimeSynchWarning -= Host_TimeSynchWarning;
             uiContext.Site.Host.StateChanged -= Host_StateChanged;
         }
 
