@@ -901,9 +901,9 @@ namespace Spotlight.Wpf
         }
 
         /// <summary>
-        /// System.Timers raises Elapsed on a pool thread, so the counter is reset here but the
-        /// control is touched only through the UI context's executor. A confirmation that never
-        /// arrives therefore hides the spinner after 60 s at most.
+        /// System.Timers raises Elapsed on a pool thread, so the counter and the control are reset
+        /// only through the UI context's executor, on the thread that counts. A confirmation that
+        /// never arrives therefore hides the spinner after 60 s at most.
         /// </summary>
         private void Timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
@@ -911,9 +911,9 @@ namespace Spotlight.Wpf
             {
                 timer.Stop();
                 LogFile.Error(string.Format("Timeout full screen spinner. Number of pending items that did not receive confirm are {0} ", spinnerBusyCounter));
-                spinnerBusyCounter = 0;
                 uiContext?.AsyncExecutor?.Execute(() =>
                 {
+                    spinnerBusyCounter = 0;
                     if (ctlLayoutBusySpinner != null)
                     {
                         ctlLayoutBusySpinner.IsBusy = false;
